@@ -2,6 +2,7 @@ using MySql.Data.MySqlClient;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Configuration;
 using System.Data;
 using System.Drawing;
 using System.Linq;
@@ -54,7 +55,7 @@ namespace WindowsFormsApp
         /// </summary>
         private void btnAdd_Click(object sender, EventArgs e)
         {
-            MySqlConnection con = new MySqlConnection("server= 127.0.0.1;user=root;database=acount;password=");
+            using MySqlConnection con = new MySqlConnection(ConfigurationManager.ConnectionStrings["acount"].ConnectionString);
             con.Open();
           
 
@@ -81,7 +82,10 @@ namespace WindowsFormsApp
 
 
             decimal currentBalance;
-            MySqlCommand cmdd = new MySqlCommand("Select `Số tài khoản`,`Số dư` from `tài khoản ngân hàng` where `Số tài khoản`=@stk", con);
+            // The account row stays locked from this read until the commit, and neither write is
+            // kept unless both succeed.
+            MySqlTransaction tran = con.BeginTransaction();
+            MySqlCommand cmdd = new MySqlCommand("Select `Số tài khoản`,`Số dư` from `tài khoản ngân hàng` where `Số tài khoản`=@stk for update", con);
             cmdd.Parameters.AddWithValue("@stk", account_number);
 
             using (MySqlDataReader readerr = cmdd.ExecuteReader())
@@ -118,6 +122,7 @@ namespace WindowsFormsApp
             cmd.Parameters.AddWithValue("@Loai", Type);
             cmd.Parameters.AddWithValue("@TaiKhoan", account_number);
             cmd.ExecuteNonQuery();
+            tran.Commit();
 
             tbMoney.Clear();
 
@@ -202,7 +207,7 @@ namespace WindowsFormsApp
             cbType.SelectedIndex = 0;
 
 
-            MySqlConnection con = new MySqlConnection("server= 127.0.0.1;user=root;database=acount;password=");          
+            using MySqlConnection con = new MySqlConnection(ConfigurationManager.ConnectionStrings["acount"].ConnectionString);          
                 con.Open();
                 MySqlCommand cmd = new MySqlCommand("SELECT * FROM `tài khoản ngân hàng`", con);
                 MySqlDataReader read = cmd.ExecuteReader();
@@ -230,7 +235,7 @@ namespace WindowsFormsApp
         private void cbSource_SelectedIndexChanged(object sender, EventArgs e)
         {
             string search_account = cbSource.Text;
-            MySqlConnection con = new MySqlConnection("server= 127.0.0.1;user=root;database=acount;password=");
+            using MySqlConnection con = new MySqlConnection(ConfigurationManager.ConnectionStrings["acount"].ConnectionString);
             con.Open();
             ListViewLoad(con, search_account);
             ChartLoad(con, search_account);

@@ -1,9 +1,11 @@
 using MySql.Data.MySqlClient;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using Xunit;
@@ -16,7 +18,7 @@ namespace WindowsFormsApp.Tests
     /// </summary>
     public class ExpenseTests : IDisposable
     {
-        private const string Connection = "server=127.0.0.1;user=root;database=acount;password=";
+        private static readonly string Connection = ConfigurationManager.ConnectionStrings["acount"].ConnectionString;
         private static readonly int Year = DateTime.Today.Year;
         private readonly Form form = new Form();
         private Expense expense;
@@ -67,11 +69,13 @@ namespace WindowsFormsApp.Tests
             AddRow(100, new DateTime(Year, 1, 5), "Ăn uống", "A1");
             AddRow(70, new DateTime(Year, 2, 1), "Đi chơi", "A2");
             Open();
+            int connections = Connections();
 
             Find<ComboBox>("cbSource").SelectedIndex = 1;
 
             Assert.Equal(new[] { $"01/02/{Year}|Đi chơi|A2|70 VNĐ" }, ListRows());
             Assert.Equal(new[] { "2=70" }, ChartPoints());
+            Assert.Equal(connections, Connections());
         }
 
         [Fact]
@@ -103,11 +107,50 @@ namespace WindowsFormsApp.Tests
             Open();
             Find<ComboBox>("cbSource").Text = account;
             Find<TextBox>("tbMoney").Text = amount;
+            int connections = Connections();
 
             Assert.Equal(new[] { message }, ClickAdd());
 
             Assert.Equal(1000m, Balance("A1"));
             Assert.Empty(SavedRows());
+            Assert.Equal(connections, Connections());
+        }
+
+        [Fact]
+        public void Add_KeepsTheBalanceWhenTheExpenseCannotBeSaved()
+        {
+            AddAccount("A1", 1000);
+            Open();
+            Find<ComboBox>("cbType").Text = new string('x', 51);
+            Find<TextBox>("tbMoney").Text = "250";
+
+            Assert.Throws<MySqlException>(() => ClickAdd());
+
+            Assert.Equal(1000m, Balance("A1"));
+            Assert.Empty(SavedRows());
+        }
+
+        [Fact]
+        public void Add_WaitsForAnotherClientsChargeOnTheSameAccount()
+        {
+            AddAccount("A1", 1000);
+            Open();
+            Find<TextBox>("tbMoney").Text = "250";
+            using (MySqlConnection other = new MySqlConnection(Connection))
+            {
+                other.Open();
+                MySqlTransaction charge = other.BeginTransaction();
+                MySqlCommand cmd = new MySqlCommand("UPDATE `tài khoản ngân hàng` SET `Số dư`=`Số dư`-@p0 WHERE `Số tài khoản`=@p1", other);
+                cmd.Parameters.AddWithValue("@p0", 100);
+                cmd.Parameters.AddWithValue("@p1", "A1");
+                cmd.ExecuteNonQuery();
+                Task commit = Task.Delay(500).ContinueWith(t => charge.Commit());
+
+                Assert.Equal(new[] { "Thành công" }, ClickAdd());
+                commit.Wait();
+            }
+
+            Assert.Equal(650m, Balance("A1"));
         }
 
         [Fact]
@@ -194,6 +237,16 @@ namespace WindowsFormsApp.Tests
         private static decimal Balance(string number)
         {
             return decimal.Parse(Sql("SELECT `Số dư` FROM `tài khoản ngân hàng` WHERE `Số tài khoản`=@p0", number).Single(), CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Counts the server's connections once the pools have closed their idle ones, so only
+        /// connections still held open are counted.
+        /// </summary>
+        private static int Connections()
+        {
+            MySqlConnection.ClearAllPools();
+            return int.Parse(Sql("SELECT COUNT(*) FROM information_schema.PROCESSLIST").Single());
         }
 
         private static List<string> SavedRows()
