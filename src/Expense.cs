@@ -59,7 +59,7 @@ namespace WindowsFormsApp
             con.Open();
           
 
-            decimal Amm;
+            decimal Amount;
           
 
             DateTime Day = dtp.Value;
@@ -73,7 +73,7 @@ namespace WindowsFormsApp
 
             // The amount is parsed with the current culture, and zero or negative amounts are
             // rejected before any database work.
-            if (!decimal.TryParse(tbMoney.Text, out Amm) || Amm <= 0)
+            if (!decimal.TryParse(tbMoney.Text, out Amount) || Amount <= 0)
             {
                 MessageBox.Show("Số tiền nhập vào không hợp lệ!");
                 return;
@@ -96,11 +96,11 @@ namespace WindowsFormsApp
                     currentBalance = readerr.GetDecimal(1);
                     // An amount equal to the balance is accepted and leaves a balance of exactly
                     // zero.
-                    if (currentBalance < Amm) {
+                    if (currentBalance < Amount) {
                         MessageBox.Show("Số dư không đủ");
                         return;
                             }
-                    currentBalance -= Amm;
+                    currentBalance -= Amount;
                 }
                 else
                 {
@@ -117,7 +117,7 @@ namespace WindowsFormsApp
 
 
             MySqlCommand cmd = new MySqlCommand("INSERT INTO `tiêu` (`Số tiền`, `Ngày chi`, `Loại`, `Tài khoản`) VALUES (@SoTien, @NgayThem, @Loai, @TaiKhoan)", con);
-            cmd.Parameters.AddWithValue("@SoTien", Amm);
+            cmd.Parameters.AddWithValue("@SoTien", Amount);
             cmd.Parameters.AddWithValue("@NgayThem", Day);
             cmd.Parameters.AddWithValue("@Loai", Type);
             cmd.Parameters.AddWithValue("@TaiKhoan", account_number);
