@@ -85,15 +85,15 @@ namespace WindowsFormsApp
             // The account row stays locked from this read until the commit, and neither write is
             // kept unless both succeed.
             MySqlTransaction tran = con.BeginTransaction();
-            MySqlCommand cmdd = new MySqlCommand("Select `Số tài khoản`,`Số dư` from `tài khoản ngân hàng` where `Số tài khoản`=@stk for update", con);
-            cmdd.Parameters.AddWithValue("@stk", account_number);
+            MySqlCommand cmdBalance = new MySqlCommand("Select `Số tài khoản`,`Số dư` from `tài khoản ngân hàng` where `Số tài khoản`=@stk for update", con);
+            cmdBalance.Parameters.AddWithValue("@stk", account_number);
 
-            using (MySqlDataReader readerr = cmdd.ExecuteReader())
+            using (MySqlDataReader reader = cmdBalance.ExecuteReader())
             {
-                if (readerr.Read())
+                if (reader.Read())
                 {
                     // Ordinal 1 is the balance, the second column in the SELECT list above.
-                    currentBalance = readerr.GetDecimal(1);
+                    currentBalance = reader.GetDecimal(1);
                     // An amount equal to the balance is accepted and leaves a balance of exactly
                     // zero.
                     if (currentBalance < Amount) {
@@ -110,10 +110,10 @@ namespace WindowsFormsApp
             }
             // The new balance was computed in memory from the value read above. It is written back
             // before the expense row is inserted.
-            MySqlCommand cmdinc = new MySqlCommand("Update `tài khoản ngân hàng` set `Số dư`=@new_money  Where `Số tài khoản`=@stk", con);
-            cmdinc.Parameters.AddWithValue("@new_money", currentBalance);
-            cmdinc.Parameters.AddWithValue("@stk", account_number);
-            cmdinc.ExecuteNonQuery();
+            MySqlCommand cmdUpdate = new MySqlCommand("Update `tài khoản ngân hàng` set `Số dư`=@new_money  Where `Số tài khoản`=@stk", con);
+            cmdUpdate.Parameters.AddWithValue("@new_money", currentBalance);
+            cmdUpdate.Parameters.AddWithValue("@stk", account_number);
+            cmdUpdate.ExecuteNonQuery();
 
 
             MySqlCommand cmd = new MySqlCommand("INSERT INTO `tiêu` (`Số tiền`, `Ngày chi`, `Loại`, `Tài khoản`) VALUES (@SoTien, @NgayThem, @Loai, @TaiKhoan)", con);
