@@ -153,12 +153,12 @@ namespace WindowsFormsApp
                     DateTime Ngay = read.GetDateTime(1);
 
                    string Loai = read.GetString(2);
-                    string stkse = read.GetString(3);
+                    string TaiKhoan = read.GetString(3);
 
                    
                     ListViewItem item = new ListViewItem(Ngay.ToString("dd/MM/yyyy"));
                 item.SubItems.Add(Loai);
-                item.SubItems.Add(stkse);
+                item.SubItems.Add(TaiKhoan);
                 // N0 rounds to whole units with culture group separators, e.g. 1500000.6 shows as
                 // "1,500,001 VNĐ" in en-US.
                 item.SubItems.Add(SoTien.ToString("N0") + " VNĐ");
