@@ -44,7 +44,7 @@ namespace WindowsFormsApp
            
         }
 
-        private void comboBox2_Click(object sender, EventArgs e)
+        private void cbSource_Click(object sender, EventArgs e)
         {
 
         }
@@ -405,7 +405,7 @@ namespace WindowsFormsApp
             this.cbSource.Size = new Size(200, 21);
             this.cbSource.TabIndex = 8;
             this.cbSource.SelectedIndexChanged += new EventHandler(this.cbSource_SelectedIndexChanged);
-            this.cbSource.Click += new EventHandler(this.comboBox2_Click);
+            this.cbSource.Click += new EventHandler(this.cbSource_Click);
             // 
             // label4
             // 
